@@ -41,7 +41,7 @@ namespace ImportAVCHDDll {
         private bool m_bNeedResumeCopy = false;
 
         // Variable to save current connected device name
-        private string m_sCurDeviceName = Resources.ImportAVCHDDlltxtDeviceName;
+        private string m_sCurDeviceName = Properties.Resources.ImportAVCHDDlltxtDeviceName;
         
         private bool m_bImportingInProgress = false;
 
@@ -50,7 +50,7 @@ namespace ImportAVCHDDll {
 
             // The wait dialog is shown before InitEngine so it stays up while the addon is created
             // and devices are enumerated. ContentRendered closes it and enables this window again.
-            this.PopupWaitDialog(Resources.ImportAVCHDDllWndTitle, Resources.ImportAVCHDDllWaitDialogMessage);
+            this.PopupWaitDialog(Properties.Resources.ImportAVCHDDllWndTitle, Properties.Resources.ImportAVCHDDllWaitDialogMessage);
 
             InitEngine();
             SetupTimer();
@@ -61,7 +61,7 @@ namespace ImportAVCHDDll {
         }
 
         public void SetResourcesCulture(CultureInfo ci) {
-            Resources.Culture = ci;
+            Properties.Resources.Culture = ci;
         }
 
         public bool GetImportFlag() {
@@ -98,7 +98,7 @@ namespace ImportAVCHDDll {
             string sSaveFolder = "";
             m_ImportCameraAddon.GetSaveFolder(out sSaveFolder);
             if ("" == sSaveFolder) {
-                txtSaveFolder.Text = Resources.ImportAVCHDDlltxtSaveFolderText;
+                txtSaveFolder.Text = Properties.Resources.ImportAVCHDDlltxtSaveFolderText;
             }
             else {
                 txtSaveFolder.Text = sSaveFolder;
@@ -135,7 +135,7 @@ namespace ImportAVCHDDll {
             }
 
             // add "Select device" as last item
-            string sLabel = Resources.ImportAVCHDDllcboxitem2Content;
+            string sLabel = Properties.Resources.ImportAVCHDDllcboxitem2Content;
             // "Select device" is always the last item. So a count of 1 in OnOK means no device was
             // listed, and selecting the last index means none was chosen.
             ComboBoxItem cboLast = new ComboBoxItem();
@@ -148,12 +148,12 @@ namespace ImportAVCHDDll {
 
         private void OnOK(object sender, RoutedEventArgs e) {
             if (cboDeviceList.Items.Count == 1) {
-                MessageBox.Show(Resources.ImportAVCHDDllNoDeviceMessage, Resources.GetMvAppTitle());
+                MessageBox.Show(Properties.Resources.ImportAVCHDDllNoDeviceMessage, Properties.Resources.GetMvAppTitle());
                 return;
             }
 
             if ((cboDeviceList.Items.Count - 1) == cboDeviceList.SelectedIndex) {
-                MessageBox.Show(Resources.ImportAVCHDDllNoSelectMessage, Resources.GetMvAppTitle());
+                MessageBox.Show(Properties.Resources.ImportAVCHDDllNoSelectMessage, Properties.Resources.GetMvAppTitle());
                 return;
             }
 
@@ -162,7 +162,7 @@ namespace ImportAVCHDDll {
             // This also rejects the placeholder text set in InitEngine when no save folder is
             // stored.
             if (!Directory.Exists(sSaveFolder)) {
-                MessageBox.Show(Resources.ImportAVCHDDllInvalidPathMessage, Resources.GetMvAppTitle());
+                MessageBox.Show(Properties.Resources.ImportAVCHDDllInvalidPathMessage, Properties.Resources.GetMvAppTitle());
                 return;
             }
 
@@ -189,7 +189,7 @@ namespace ImportAVCHDDll {
             m_ImportCameraAddon.GetFilesCount(out nCount);
 
             if (0 == nCount) {
-                MessageBox.Show(Resources.ImportAVCHDDllNoNewPicsMessage, Resources.GetMvAppTitle());
+                MessageBox.Show(Properties.Resources.ImportAVCHDDllNoNewPicsMessage, Properties.Resources.GetMvAppTitle());
                 return;
             }
 
@@ -205,7 +205,7 @@ namespace ImportAVCHDDll {
             m_lCounter = 0;
             m_bErrorImport = false;
 
-            SetupBlockingProgressBar(Resources.ImportAVCHDDllAddingMediaProgressMessage);
+            SetupBlockingProgressBar(Properties.Resources.ImportAVCHDDllAddingMediaProgressMessage);
 
             m_timer.Start();
             // This blocks until UpdateTimer closes the progress dialog. The timer keeps ticking
@@ -225,7 +225,7 @@ namespace ImportAVCHDDll {
         private void OnBrowse(object sender, RoutedEventArgs e) {
             Forms.FolderBrowserDialog fbd = new Forms.FolderBrowserDialog();
             fbd.ShowNewFolderButton = true;
-            fbd.Description = Resources.ImportAVCHDDllBrowseFolderDialogDesc;
+            fbd.Description = Properties.Resources.ImportAVCHDDllBrowseFolderDialogDesc;
 
             // The browser starts at the current text only if it names an existing folder.
             if (Directory.Exists(txtSaveFolder.Text)) {
@@ -254,7 +254,7 @@ namespace ImportAVCHDDll {
 
             m_ProgressDialog.Style = (Style)Application.Current.Resources["DialogWindowStyle"];
 
-            m_ProgressDialog.Title = Resources.ImportAVCHDDllWndTitle;
+            m_ProgressDialog.Title = Properties.Resources.ImportAVCHDDllWndTitle;
             m_ProgressDialog.SizeToContent = SizeToContent.WidthAndHeight;
             m_ProgressDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
@@ -340,7 +340,7 @@ namespace ImportAVCHDDll {
                         if (nPos >= 0) {
                             sCopiedFile = sCopiedFile.Substring(nPos + 1);
                         }
-                        string sProgressText = Resources.ImportAVCHDDllAddingMediaNumMessageFormat(m_lCounter, m_lFileCount, sCopiedFile);
+                        string sProgressText = Properties.Resources.ImportAVCHDDllAddingMediaNumMessageFormat(m_lCounter, m_lFileCount, sCopiedFile);
                         m_bProgBar.SetProgressLabel(sProgressText);
                         m_bProgBar.SetProgressBarValue(dPercent);
                     }
@@ -348,7 +348,7 @@ namespace ImportAVCHDDll {
                         // This return comes before SaveSettings and the file list, so a failed
                         // import records neither and leaves m_bImportFlag as it was.
                         m_bErrorImport = true;
-                        MessageBox.Show(Resources.ImportAVCHDDllCameraReconnectDeviceMessage, Resources.GetMvAppTitle());
+                        MessageBox.Show(Properties.Resources.ImportAVCHDDllCameraReconnectDeviceMessage, Properties.Resources.GetMvAppTitle());
                         m_lFileCount = 0;
                         m_lCounter = 0;
                         m_ProgressDialog.Close();
@@ -379,7 +379,7 @@ namespace ImportAVCHDDll {
             if (bDuplicated) {
                 string sDuplicatedMessage = "";
                 m_ImportCameraAddon.GetDuplicateFileMessage(out sDuplicatedMessage);
-                MessageBox.Show(sDuplicatedMessage, Resources.GetMvAppTitle());
+                MessageBox.Show(sDuplicatedMessage, Properties.Resources.GetMvAppTitle());
             }
 
             // save file names
