@@ -308,6 +308,7 @@ namespace ImportAVCHDDll {
             if (m_bProgBar.IsCancelled) {
                 m_lFileCount = 0;
                 m_lCounter = 0;
+                m_bImportingInProgress = false;
 
                 m_ProgressDialog.Close();
 
