@@ -131,6 +131,8 @@ namespace ImportAVCHDDll {
 
                 ComboBoxItem cboItem = new ComboBoxItem();
                 cboItem.Content = sDeviceName;
+                // The addon's device index, as unnamed devices leave gaps in the list.
+                cboItem.Tag = i;
                 cboDeviceList.Items.Add(cboItem);
             }
 
@@ -168,11 +170,11 @@ namespace ImportAVCHDDll {
 
             m_ImportCameraAddon.SetSaveFolder(sSaveFolder);
 
-            // The combo index is passed to the addon as the device index.
-            UInt32 nDeviceIndex = (UInt32)cboDeviceList.SelectedIndex;
+            // The addon's device index is kept in the selected item's Tag.
+            UInt32 nDeviceIndex = (UInt32)((ComboBoxItem)cboDeviceList.SelectedItem).Tag;
             m_ImportCameraAddon.SetSelectedDeviceByIndex(nDeviceIndex);
 
-            ComboBoxItem cboi = (cboDeviceList.ItemContainerGenerator.ContainerFromIndex((int)nDeviceIndex) as ComboBoxItem);
+            ComboBoxItem cboi = (cboDeviceList.ItemContainerGenerator.ContainerFromIndex(cboDeviceList.SelectedIndex) as ComboBoxItem);
             m_sCurDeviceName = cboi.Content.ToString();
 
             bool bImportLatest, bIncludePhotos;
