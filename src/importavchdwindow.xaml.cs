@@ -21,7 +21,7 @@ namespace ImportAVCHDDll {
     /// </summary>
     public partial class ImportAVCHDWindow : Toolbox.Dialog {
         private MVImportAVCHDAddon m_ImportCameraAddon = null;
-        private Toolbox.BlockingProgressBar m_bProgBar;
+        private Toolbox.BlockingProgressBar m_ProgressBar;
 
         private string[] m_sFileArray = null;
 
@@ -240,13 +240,13 @@ namespace ImportAVCHDDll {
             }
         }
 
-        private void SetupBlockingProgressBar(string sLable) {
+        private void SetupBlockingProgressBar(string sLabel) {
             if (m_ProgressDialog != null) {
                 m_ProgressDialog = null;
             }
 
-            if (m_bProgBar != null) {
-                m_bProgBar = null;
+            if (m_ProgressBar != null) {
+                m_ProgressBar = null;
             }
 
             // A new dialog is built for each import because a WPF window cannot be shown again
@@ -262,10 +262,10 @@ namespace ImportAVCHDDll {
 
             m_ProgressDialog.ResizeMode = System.Windows.ResizeMode.NoResize;
 
-            m_bProgBar = new Toolbox.BlockingProgressBar();
-            m_ProgressDialog.Content = m_bProgBar;
+            m_ProgressBar = new Toolbox.BlockingProgressBar();
+            m_ProgressDialog.Content = m_ProgressBar;
 
-            m_bProgBar.SetProgressLabel(sLable);
+            m_ProgressBar.SetProgressLabel(sLabel);
         }
 
         private void SetupTimer() {
@@ -307,7 +307,7 @@ namespace ImportAVCHDDll {
 
             // Cancel closes only the progress dialog, which ends the ShowDialog call in OnOK. This
             // window stays open and m_bImportFlag is unchanged.
-            if (m_bProgBar.IsCancelled) {
+            if (m_ProgressBar.IsCancelled) {
                 m_lFileCount = 0;
                 m_lCounter = 0;
                 m_bImportingInProgress = false;
@@ -344,8 +344,8 @@ namespace ImportAVCHDDll {
                             sCopiedFile = sCopiedFile.Substring(nPos + 1);
                         }
                         string sProgressText = Properties.Resources.ImportAVCHDDllAddingMediaNumMessageFormat(m_lCounter, m_lFileCount, sCopiedFile);
-                        m_bProgBar.SetProgressLabel(sProgressText);
-                        m_bProgBar.SetProgressBarValue(dPercent);
+                        m_ProgressBar.SetProgressLabel(sProgressText);
+                        m_ProgressBar.SetProgressBarValue(dPercent);
                     }
                     else {
                         // This return comes before SaveSettings and the file list, so a failed
