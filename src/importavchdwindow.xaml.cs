@@ -137,11 +137,10 @@ namespace ImportAVCHDDll {
             }
 
             // add "Select device" as last item
-            string sLabel = Properties.Resources.ImportAVCHDDllcboxitem2Content;
             // "Select device" is always the last item. So a count of 1 in OnOK means no device was
             // listed, and selecting the last index means none was chosen.
             ComboBoxItem cboLast = new ComboBoxItem();
-            cboLast.Content = sLabel;
+            cboLast.Content = Properties.Resources.ImportAVCHDDllcboxitem2Content;
             cboDeviceList.Items.Add(cboLast);
 
             // now select last item which is "Select device"
@@ -235,8 +234,7 @@ namespace ImportAVCHDDll {
             }
 
             if (fbd.ShowDialog() == Forms.DialogResult.OK) {
-                string sSelectedPath = fbd.SelectedPath;
-                txtSaveFolder.Text = sSelectedPath;
+                txtSaveFolder.Text = fbd.SelectedPath;
             }
         }
 
@@ -271,7 +269,7 @@ namespace ImportAVCHDDll {
         private void SetupTimer() {
             m_timer.Tick += new EventHandler(UpdateTimer);
             // 200 ms between polls of the addon.
-            m_timer.Interval = new TimeSpan(0, 0, 0, 0, 200); // every 0.2s
+            m_timer.Interval = new TimeSpan(0, 0, 0, 0, 200);
         }
 
         private void Power_SystemSuspending(object sender, RoutedEventArgs e) {
@@ -332,7 +330,7 @@ namespace ImportAVCHDDll {
                     bool bSuccess = true;
                     m_ImportCameraAddon.IsImportSucceeded(out bSuccess);
                     if (bSuccess) {
-                        double dPercent = (double)m_lCounter / (double)m_lFileCount;
+                        double dPercent = (double)m_lCounter / m_lFileCount;
 
                         // change progress label
                         string sCopiedFile = "";

@@ -187,11 +187,7 @@ namespace ImportAVCHDDll.Properties {
         ///   Formats the ImportAVCHDDllAddingMediaNumMessage string with the given arguments.
         /// </summary>
         public static string ImportAVCHDDllAddingMediaNumMessageFormat(object arg0, object arg1, object arg2) {
-            object[] args = new object[3];
-            args[0] = arg0;
-            args[1] = arg1;
-            args[2] = arg2;
-            return string.Format(resourceCulture, ImportAVCHDDllAddingMediaNumMessage, args);
+            return string.Format(resourceCulture, ImportAVCHDDllAddingMediaNumMessage, arg0, arg1, arg2);
         }
         
         /// <summary>
