@@ -173,7 +173,7 @@ namespace ImportAVCHDDll {
             UInt32 nDeviceIndex = (UInt32)((ComboBoxItem)cboDeviceList.SelectedItem).Tag;
             m_ImportCameraAddon.SetSelectedDeviceByIndex(nDeviceIndex);
 
-            ComboBoxItem cboi = (cboDeviceList.ItemContainerGenerator.ContainerFromIndex(cboDeviceList.SelectedIndex) as ComboBoxItem);
+            ComboBoxItem cboi = cboDeviceList.SelectedItem as ComboBoxItem;
             m_sCurDeviceName = cboi.Content.ToString();
 
             bool bImportLatest, bIncludePhotos;
